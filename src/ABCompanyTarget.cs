@@ -138,7 +138,7 @@ namespace abMiddleLayerTargets
                 IPersistentObjectIterator it = _GetIterator(ContactTypeEnum.contactTypeCompany); 
 
                 // While not EOF
-                bool fDone = false;
+                bool fDone = it.Object == null;
                 while (!fDone)
                 {
                     //Cast the object at the current location in the iterator to a company object.

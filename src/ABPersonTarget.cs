@@ -314,7 +314,7 @@ namespace abMiddleLayerTargets
                 IPersistentObjectIterator it = _GetIterator(ContactTypeEnum.contactTypePerson); 
 
                 // While not EOF
-                bool fDone = false;
+                bool fDone = it.Object == null;
                 while (fDone == false)
                 {
                     //Cast the object at the current location in the iterator to a person object.

@@ -109,6 +109,7 @@ namespace abMiddleLayerTargets.Tests
         [Fact]
         public void GetCompanies_ListsEveryCompany()
         {
+            Assert.Empty(Success(companies.GetCompanies(Message("<Companies/>"))).Elements());
             InsertCompany("Acme");
             InsertCompany("Beta");
 
@@ -168,6 +169,7 @@ namespace abMiddleLayerTargets.Tests
         [Fact]
         public void GetPersons_AllPersonsListsEveryPersonAndNoCompany()
         {
+            Assert.Empty(Success(persons.GetPersons(Message("<Filter Name=\"AllPersons\"/>"))).Elements());
             InsertPerson("Ann", InsertCompany("Acme"));
             InsertPerson("Bob", InsertCompany("Beta"));
 
