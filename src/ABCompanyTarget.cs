@@ -99,7 +99,7 @@ namespace abMiddleLayerTargets
                         //Create new blank row.
                         company.New();
 
-                        //Transform the XML source object to AB Roseate Layer instance.
+                        //Transform the XML source object to AB Business Layer instance.
                         Translator.SetCompanyProperties(iterator.OuterXml, company, _GetStyleSheet("companyfromhierarchy.xsl"));
 
                         //Save the company.
@@ -107,7 +107,7 @@ namespace abMiddleLayerTargets
 
                         TranslateToXML XMLTranslator = new TranslateToXML();
 
-                        //Transform the AB Roseate Layer company object to XML.
+                        //Transform the AB Business Layer company object to XML.
                         retVal = _CreateSuccessResponse(XMLTranslator.CompanyToXML(company, _GetStyleSheet("companytohierarchy.xsl")));
                     }
                 }
@@ -189,14 +189,14 @@ namespace abMiddleLayerTargets
                         return retVal;
                     }
 
-                    //Transform the XML source object to AB Roseate Layer instance.
+                    //Transform the XML source object to AB Business Layer instance.
                     Translator.SetCompanyProperties(iterator.OuterXml, company, _GetStyleSheet("companyfromhierarchy.xsl"));
 
                     //Save the company.
                     company.Save();
 
                     TranslateToXML XMLTranslator = new TranslateToXML();
-                    //Transform the AB Roseate Layer company object to XML.
+                    //Transform the AB Business Layer company object to XML.
                     retVal = _CreateSuccessResponse(XMLTranslator.CompanyToXML(company, _GetStyleSheet("companytohierarchy.xsl")));
                 }
                 else

@@ -100,7 +100,7 @@ namespace abMiddleLayerTargets
                         //Create new blank row.
                         person.New();
 
-                        //Transform the XML source object to AB Roseate Layer instance.
+                        //Transform the XML source object to AB Business Layer instance.
                         Translator.SetPersonProperties(iterator.OuterXml, person, _GetStyleSheet("personfromhierarchy.xsl"));
 
                         //Save the person.
@@ -108,7 +108,7 @@ namespace abMiddleLayerTargets
 
                         TranslateToXML XMLTranslator = new TranslateToXML();
 
-                        //Transform the AB Roseate Layer person object to XML.
+                        //Transform the AB Business Layer person object to XML.
                         retVal = _CreateSuccessResponse(XMLTranslator.PersonToXML(person, _GetStyleSheet("persontohierarchy.xsl")));
                     }
                 }
@@ -150,14 +150,14 @@ namespace abMiddleLayerTargets
                         return retVal;
                     }
 
-                    //Transform the XML source object to AB Roseate Layer instance.
+                    //Transform the XML source object to AB Business Layer instance.
                     Translator.SetPersonProperties(iterator.OuterXml, person, _GetStyleSheet("personfromhierarchy.xsl"));
 
                     //Save the person.
                     person.Save();
 
                     TranslateToXML XMLTranslator = new TranslateToXML();
-                    //Transform the AB Roseate Layer person object to XML.
+                    //Transform the AB Business Layer person object to XML.
                     retVal = _CreateSuccessResponse(XMLTranslator.PersonToXML(person, _GetStyleSheet("persontohierarchy.xsl")));
                 }
                 else
