@@ -47,7 +47,7 @@ namespace abMiddleLayerTargets
                         return retVal;
                     }
 
-                    string reason = new string(' ', 5000);
+                    string reason;
                     if (company.CanDelete(out reason))
                     {
                         company.Delete();

@@ -49,7 +49,7 @@ namespace abMiddleLayerTargets
                         return retVal;
                     }
 
-                    string reason = new string(' ', 5000);
+                    string reason;
                     if (person.CanDelete(out reason))
                     {
                         person.Delete();
